@@ -27,15 +27,15 @@ public static class AchievementSaveSystem
     }
 
     /// <summary>
-    /// A missing, malformed or mismatched file yields an empty AchievementData rather than
-    /// throwing.
+    /// A missing or mismatched file yields the default list, a malformed one an empty
+    /// AchievementData, rather than throwing.
     /// </summary>
     public static AchievementData LoadAchievements()
     {
         if (!File.Exists(SavePath))
         {
             Debug.LogWarning("No achievement file found. Creating new.");
-            return new AchievementData();
+            return AchievementFactory.CreateDefaultAchievements();
         }
 
         string rawJson = File.ReadAllText(SavePath);
@@ -52,7 +52,7 @@ public static class AchievementSaveSystem
         if (wrapper.hash != computedHash)
         {
             Debug.LogError("Achievement data has been tampered with! Loading fresh data.");
-            return new AchievementData();
+            return AchievementFactory.CreateDefaultAchievements();
         }
 
         return JsonUtility.FromJson<AchievementData>(wrapper.jsonData);

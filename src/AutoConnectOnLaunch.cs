@@ -48,10 +48,9 @@ public class AutoConnectOnLaunch : MonoBehaviour
             if (args[i].ToLower() == "-ip" && i + 1 < args.Length)
                 ipAddress = args[i + 1];
 
-            // If the value does not parse as 0 to 65535, TryParse writes 0 into port rather than
-            // keeping the default.
-            if (args[i].ToLower() == "-port" && i + 1 < args.Length)
-                ushort.TryParse(args[i + 1], out port);
+            // A value that does not parse as 0 to 65535 keeps the default.
+            if (args[i].ToLower() == "-port" && i + 1 < args.Length && ushort.TryParse(args[i + 1], out ushort parsedPort))
+                port = parsedPort;
         }
 
         // Connection data must be set on the transport before StartHost or StartClient, or the
@@ -85,6 +84,7 @@ public class AutoConnectOnLaunch : MonoBehaviour
     {
         yield return new WaitForSeconds(1f); // Wait for objects to spawn
         Debug.Log("[Server] Loading object state...");
+        ObjectStateManager.Instance.LoadAll();
     }
     private void OnApplicationQuit()
     {

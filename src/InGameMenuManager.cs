@@ -11,6 +11,7 @@ public class InGameMenuManager : MonoBehaviour
     void OnEnable()
     {
         InputManager.OnTogglePauseMenu += TogglePauseMenu;
+        UIState.ChangeState(GameUIState.InGame);
     }
 
     void OnDisable()

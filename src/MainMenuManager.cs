@@ -342,9 +342,8 @@ public class MainMenuManager : MonoBehaviour
 
     private void Update()
     {
-        // The check uses creditsPanel while ShowCreditsMenu activates creditsMenuPanel; Escape
-        // works only while creditsPanel itself is active.
-        if (creditsPanel != null && creditsPanel.activeSelf && Input.GetKeyDown(KeyCode.Escape))
+        // Escape leaves the credits while the panel that ShowCreditsMenu activates is shown.
+        if (creditsMenuPanel != null && creditsMenuPanel.activeSelf && Input.GetKeyDown(KeyCode.Escape))
         {
             creditsTextObject.SetActive(false);
             UIFader.Instance.FadeFromBlack(0.5f, () =>
