@@ -109,7 +109,7 @@ namespace UnityEngine
             set { dataPath = value; PlayerPrefs.Reload(); }
         }
 
-        public static bool isQuitting { get; private set; }
+        public static bool isQuitting { get; internal set; }
 
         public static void Quit()
         {
