@@ -50,14 +50,14 @@ public class HoldingScoringTests : GameTest
         Assert.True(Logged("[Audio] Destruction at"));
         Do("wait 0.1");
         Assert.Null(Find("Monitor"));
-        var debris = Find("DebrisContainer(Clone)") ?? Find("DebrisContainer");
+        var debris = Find("DebrisContainer(Clone)");
         Assert.Equal(12, debris.transform.childCount);
 
         Do("wait 5");
         Assert.Equal(0, debris.transform.childCount);
         Assert.Equal(12 * 24, Find<MeshFilter>("CombinedDebris").sharedMesh.vertexCount);
         Do("wait 2");
-        Assert.Null(Find("FloatingScore(Clone)") ?? Find("FloatingScore"));
+        Assert.Null(Find("FloatingScore(Clone)"));
     }
 
     [Fact]

@@ -41,6 +41,7 @@ namespace UnityEngine
         static T Instantiate<T>(T original, Transform parent, Vector3 position, Quaternion rotation, bool local) where T : Object
         {
             var copy = Engine.Clone(original as GameObject);
+            copy.name += "(Clone)";
             if (parent != null) copy.transform.SetParent(parent, false);
             if (local) { copy.transform.localPosition = position; copy.transform.localRotation = rotation; }
             else { copy.transform.position = position; copy.transform.rotation = rotation; }
