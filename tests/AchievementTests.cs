@@ -6,7 +6,8 @@ public class AchievementTests
 {
     // The save path is fixed when the save system is first used, so it is set before that and
     // each test starts by resetting.
-    static readonly string SaveFile = Path.Combine(Application.persistentDataPath = Directory.CreateTempSubdirectory("game").FullName, "achievements.json");
+    static AchievementTests() => Application.persistentDataPath = Directory.CreateTempSubdirectory("game").FullName;
+    static string SaveFile => Path.Combine(Application.persistentDataPath, "achievements.json");
 
     public AchievementTests() => AchievementSaveSystem.ResetAchievements();
 
