@@ -13,13 +13,13 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float deltaTime, unscaledDeltaTime, time, unscaledTime, timeScale = 1f;
+        public static float deltaTime, unscaledDeltaTime, time, timeScale = 1f;
         public static int frameCount;
-        internal static void Reset() { deltaTime = unscaledDeltaTime = time = unscaledTime = 0f; timeScale = 1f; frameCount = 0; }
+        internal static void Reset() { deltaTime = unscaledDeltaTime = time = 0f; timeScale = 1f; frameCount = 0; }
         internal static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt; unscaledTime += dt;
+            unscaledDeltaTime = dt;
             deltaTime = dt * timeScale; time += deltaTime;
         }
     }

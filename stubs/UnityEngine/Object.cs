@@ -206,7 +206,6 @@ namespace UnityEngine
         }
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() { foreach (var c in Engine.Coroutines.Where(c => c.owner == this)) c.done = true; }
         public void Invoke(string methodName, float time) => Engine.Invokes.Add((this, methodName, Time.time + time));
     }
 

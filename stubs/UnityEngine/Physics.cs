@@ -57,7 +57,6 @@ namespace UnityEngine
         public Collider collider;
         public Vector3 relativeVelocity;
         public Rigidbody rigidbody => collider.attachedRigidbody;
-        public GameObject gameObject => collider.gameObject;
     }
 
     public struct Ray
@@ -70,8 +69,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public float distance;
-        public Vector3 point;
-        public Transform transform => collider.transform;
     }
 
     public static class Physics
@@ -84,7 +81,7 @@ namespace UnityEngine
             {
                 if ((layerMask & 1 << c.gameObject.layer) == 0 || c.bounds.Contains(ray.origin)) continue;
                 if (c.bounds.IntersectRay(ray, out float d) && d <= maxDistance && (hitInfo.collider == null || d < hitInfo.distance))
-                    hitInfo = new RaycastHit { collider = c, distance = d, point = ray.origin + ray.direction * d };
+                    hitInfo = new RaycastHit { collider = c, distance = d };
             }
             return hitInfo.collider != null;
         }
