@@ -138,8 +138,8 @@ namespace Unity.Services.Leaderboards
         public Task<LeaderboardScoresPage> GetPlayerRangeAsync(string leaderboardId, GetPlayerRangeOptions options = null)
         {
             var ranked = Ranked(Board(leaderboardId).Entries, options?.IncludeMetadata == true);
-            int range = options?.RangeLimit ?? 5, from = Math.Max(0, Mine(ranked).Rank - range);
-            return Task.FromResult(Page(ranked, from, Mine(ranked).Rank - from + range + 1));
+            int range = options?.RangeLimit ?? 5, rank = Mine(ranked).Rank, from = Math.Max(0, rank - range);
+            return Task.FromResult(Page(ranked, from, rank - from + range + 1));
         }
 
         public Task<LeaderboardScoresPage> GetScoresByTierAsync(string leaderboardId, string tierId, GetScoresByTierOptions options = null) =>
