@@ -11,7 +11,7 @@ public class LeaderboardTests : GameTest
     /// <summary>Other players' scores from earlier runs, as the service's file holds them.</summary>
     void Table(string mine = "")
     {
-        File.WriteAllText(Path.Combine(Application.persistentDataPath, "leaderboards.json"), @"{ ""Top_Disassembler"": {
+        File.WriteAllText(Path.Combine(Application.persistentDataPath, "leaderboards.json"), @"{ """ + HighscoreManager.Instance.leaderboardId + @""": {
           ""Entries"": [
             { ""PlayerId"": ""a"", ""PlayerName"": ""Ann#1"", ""Score"": 100, ""Tier"": ""silver"", ""Metadata"": ""{\""nickname\"":\""Ann\""}"" },
             { ""PlayerId"": ""b"", ""PlayerName"": ""Bob#2"", ""Score"": 50, ""Metadata"": ""{oops"" },
@@ -71,7 +71,7 @@ public class LeaderboardTests : GameTest
 
         scores.GetVersionScoresByTierWithMetadata("v9");
         Do("wait 0.1");
-        Assert.Contains("Version 'v9' of leaderboard 'Top_Disassembler' not found", Log.Last());
+        Assert.Contains($"Version 'v9' of leaderboard '{scores.leaderboardId}' not found", Log.Last());
         Do("click PlayButton", "wait 1");
         Assert.True(Shown("TimerText"));
     }
