@@ -1,7 +1,8 @@
 using System;
 
 /// <summary>
-/// One entry in the saved achievement list; unlockTime stays at its default until unlocked.
+/// One entry in the saved achievement list; unlockTime stays null until unlocked. It is kept as
+/// round-trip text, since the engine's JSON does not save a DateTime.
 /// </summary>
 [System.Serializable]
 public class Achievement
@@ -9,5 +10,5 @@ public class Achievement
     public string id;
     public string name;
     public bool unlocked;
-    public DateTime unlockTime;
+    public string unlockTime;
 }

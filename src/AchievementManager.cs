@@ -14,7 +14,7 @@ public static class AchievementManager
         if (achievement != null && !achievement.unlocked)
         {
             achievement.unlocked = true;
-            achievement.unlockTime = DateTime.Now;
+            achievement.unlockTime = DateTime.Now.ToString("o");
             AchievementSaveSystem.SaveAchievements(data);
         }
     }

@@ -18,7 +18,7 @@ public class DebrisCombiner : MonoBehaviour
         }
 
         // Start and InitDebris each schedule a merge, so with both it runs twice; the later one
-        // finds no children.
+        // finds no children and makes nothing.
         Invoke(nameof(CombineMeshes), combineDelay);
     }
 
@@ -36,10 +36,9 @@ public class DebrisCombiner : MonoBehaviour
         float cubeLifetime,
         bool matchColor)
     {
-        // X and Y count is halved, so only about a quarter of the box face is filled. For example,
-        // size 1×1×1 with cubeSize 0.25 gives 2×2×4 = 16 cubes.
-        int cubesX = Mathf.CeilToInt(size.x / cubeSize / 2);
-        int cubesY = Mathf.CeilToInt(size.y / cubeSize / 2);
+        // For example, size 1×1×1 with cubeSize 0.25 gives 4×4×4 = 64 cubes.
+        int cubesX = Mathf.CeilToInt(size.x / cubeSize);
+        int cubesY = Mathf.CeilToInt(size.y / cubeSize);
         int cubesZ = Mathf.CeilToInt(size.z / cubeSize);
 
         // Shifts the grid so the first cube's centre sits half a cube in from the box's minimum
@@ -109,6 +108,7 @@ public class DebrisCombiner : MonoBehaviour
             };
             combine.Add(ci);
         }
+        if (combine.Count == 0) return;
 
         Mesh combinedMesh = new Mesh();
         // 32-bit indices let the combined mesh pass 65535 vertices when many cubes are merged.

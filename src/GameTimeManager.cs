@@ -186,6 +186,8 @@ public class GameTimeManager : NetworkBehaviour
             timerEnded.Value = false;
             timerActive = true;
             scoreSubmitted = false;
+            submittedScores.Clear();
+            allScoresSubmittedHandled = false;
         }
         else if (!GameMode.IsMultiplayer)
         {

@@ -31,12 +31,14 @@ public class InGameMenuManager : MonoBehaviour
         UIState.ChangeState(isPaused ? GameUIState.Paused : GameUIState.InGame);
 
         // Both sub-panels are hidden on resume so the next pause does not reopen settings left
-        // visible.
+        // visible; each pause shows the pause panel again.
         if (!isPaused) 
         {
             pauseMenuPanel.SetActive(false);
             settingsMenuPanel.SetActive(false);
         }
+        else
+            pauseMenuPanel.SetActive(true);
 
         pauseMenuUI.SetActive(isPaused);
 

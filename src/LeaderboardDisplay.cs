@@ -45,7 +45,9 @@ public class LeaderboardDisplay : MonoBehaviour
 
         var scores = await HighscoreManager.Instance.GetTopScores(10);
 
-        // Rows are appended without clearing the container, so each enable adds another set.
+        // The rows of an earlier showing are removed, so each enable shows one set.
+        foreach (Transform child in contentParent)
+            Destroy(child.gameObject);
         foreach (var entry in scores)
         {
             var row = Instantiate(rowPrefab, contentParent);

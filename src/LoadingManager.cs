@@ -133,7 +133,7 @@ public class LoadingManager : MonoBehaviour
         }
 
         // Brief pause to show full bar
-        yield return new WaitForSeconds(0.1f);
+        yield return new WaitForSecondsRealtime(0.1f);
 
         Hide();
     }

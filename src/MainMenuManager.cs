@@ -137,7 +137,11 @@ public class MainMenuManager : MonoBehaviour
 
         UnityTransport transport = NetworkManager.Singleton.GetComponent<UnityTransport>();
         transport.SetConnectionData("0.0.0.0", 7777);
-        NetworkManager.Singleton.StartHost();
+        if (!NetworkManager.Singleton.StartHost())
+        {
+            LoadingManager.Instance.Hide();
+            return;
+        }
 
         StartCoroutine(ShowLobbyWhenHostReady());
     }
@@ -158,11 +162,11 @@ public class MainMenuManager : MonoBehaviour
         LoadingManager.Instance.Show("Connecting to Host...");
 
         string input = ipAddressInput.text.Trim();
-        // An empty address stops here, but the loading screen opened above stays visible with the
-        // message.
+        // An empty address stops here, and the loading screen opened above is hidden again.
         if (string.IsNullOrEmpty(input))
         {
             LoadingManager.Instance.SetStatus("Please enter a valid IP.");
+            LoadingManager.Instance.Hide();
             return;
         }
 
@@ -213,13 +217,16 @@ public class MainMenuManager : MonoBehaviour
             yield return null;
         }
 
-        // On timeout the client started above is not shut down here, and the menu objects
-        // destroyed earlier stay gone.
+        // On timeout the client started above is shut down, the failure shows for two seconds, and
+        // the menu scene is loaded again to bring back the menu objects destroyed earlier.
         if (!NetworkManager.Singleton.IsConnectedClient)
         {
+            NetworkManager.Singleton.Shutdown();
             LoadingManager.Instance.SetStatus("Connection failed.");
             Debug.LogWarning("[JoinGame] Connection timeout.");
+            yield return new WaitForSeconds(2f);
             LoadingManager.Instance.Hide();
+            SceneManager.LoadScene("MainMenu");
             yield break;
         }
 

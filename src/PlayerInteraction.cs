@@ -56,6 +56,12 @@ public class PlayerInteraction : NetworkBehaviour
         holdAnchorObject.hideFlags = HideFlags.HideInHierarchy;
     }
 
+    public override void OnDestroy()
+    {
+        base.OnDestroy();
+        if (holdAnchorObject != null) Destroy(holdAnchorObject);
+    }
+
     void FixedUpdate()
     {
         if (!IsControllable) return;
@@ -129,6 +135,8 @@ public class PlayerInteraction : NetworkBehaviour
         if (GameMode.IsMultiplayer) RequestDetachJointServerRpc(heldObj);
         else DetachJointLocal(heldObj);
         heldObj = null;
+        currentRotationEuler = Vector3.zero;
+        UpdateDistanceUI();
     }
 
     void UpdateHoldAnchor()

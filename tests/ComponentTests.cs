@@ -99,6 +99,13 @@ public class ComponentTests : GameTest
         Assert.True(Shown("LoadingPanel"));
         Do("wait 0.2");
         Assert.False(Shown("LoadingPanel"));
+
+        // A load that completes while the game is paused hides the screen too.
+        loading.Show("Loading...");
+        Time.timeScale = 0f;
+        loading.CompleteAndHide();
+        Do("wait 1");
+        Assert.False(Shown("LoadingPanel"));
     }
 
     [Fact]

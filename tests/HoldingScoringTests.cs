@@ -28,6 +28,11 @@ public class HoldingScoringTests : GameTest
         Do("mouse up", "wait 0.1");
         Assert.Null(Find<ConfigurableJoint>("Crate"));
         Assert.True(Find<Rigidbody>("Crate").useGravity);
+        Assert.Equal("", Text("DistanceText"));
+
+        // The next object starts from no turn, not from the last one's.
+        Do("aim Keyboard", "mouse down", "hold Z", "release Z");
+        Assert.Equal(5f, Find<ConfigurableJoint>("Keyboard").targetRotation.eulerAngles.y, 2);
     }
 
     [Fact]
@@ -51,11 +56,11 @@ public class HoldingScoringTests : GameTest
         Do("wait 0.1");
         Assert.Null(Find("Monitor"));
         var debris = Find("DebrisContainer(Clone)");
-        Assert.Equal(12, debris.transform.childCount);
+        Assert.Equal(27, debris.transform.childCount);
 
         Do("wait 5");
         Assert.Equal(0, debris.transform.childCount);
-        Assert.Equal(12 * 24, Find<MeshFilter>("CombinedDebris").sharedMesh.vertexCount);
+        Assert.Equal(27 * 24, Find<MeshFilter>("CombinedDebris").sharedMesh.vertexCount);
         Do("wait 2");
         Assert.Null(Find("FloatingScore(Clone)"));
     }

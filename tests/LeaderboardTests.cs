@@ -39,6 +39,13 @@ public class LeaderboardTests : GameTest
         Assert.Equal(0.5f, rows.GetChild(2).GetComponent<UnityEngine.UI.Image>().color.a);
         Assert.Equal(1f, rows.GetChild(1).GetComponent<UnityEngine.UI.Image>().color.a);
         Assert.Equal(1f / 3f, Find<UnityEngine.UI.ScrollRect>("Leaderboard").verticalNormalizedPosition, 3);
+
+        // Shown again, it lists the table once.
+        var board = Find("Leaderboard");
+        board.SetActive(false);
+        board.SetActive(true);
+        Do("wait 0.1");
+        Assert.Equal(4, rows.childCount);
     }
 
     [Fact]

@@ -47,6 +47,12 @@ public class MultiplayerTests : GameTest
         Object.FindFirstObjectByType<GameTimeManager>().SubmitPlayerScoreServerRpc(12, From(guest));
         Assert.Equal("Winner: Bea (12)", Text("ResultWinner"));
 
+        // A second round on the same timer takes only its own scores.
+        Object.FindFirstObjectByType<GameTimeManager>().RestartTimer(1f);
+        Do("wait 1.1");
+        Object.FindFirstObjectByType<GameTimeManager>().SubmitPlayerScoreServerRpc(2, From(guest));
+        Assert.Equal("Winner: Player0 (4)", Text("ResultWinner"));
+
         Do("click ResultsLobbyButton", "wait 0.1");
         Assert.True(Shown("LobbyPanel"));
         Assert.Equal(new[] { "Player0", "Not Ready", "Bea", "Ready" }, Rows());
@@ -84,13 +90,18 @@ public class MultiplayerTests : GameTest
     public void JoinRefusesAnEmptyAddressRemembersOneAndGivesUpAfterTenSeconds()
     {
         Do("click MultiplayerButton", "click JoinButton", "click ConnectButton");
-        Assert.Equal("Please enter a valid IP.", Text("LoadingStatus"));
+        Assert.Equal("Please enter a valid IP.", LoadingManager.Instance.statusText.text);
+        Assert.False(Shown("LoadingPanel"));
 
         Do("type IPInput 127.0.0.1", "click ConnectButton", "wait 1");
         Assert.Equal("Connecting... 10s", Text("LoadingStatus"));
         Do("wait 9.5");
-        Assert.Equal("Connection failed.", LoadingManager.Instance.statusText.text);
+        Assert.Equal("Connection failed.", Text("LoadingStatus"));
         Assert.True(Logged("[JoinGame] Connection timeout."));
+        Assert.False(NetworkManager.Singleton.IsListening);
+        Do("wait 2.1");
+        Assert.False(Shown("LoadingPanel"));
+        Assert.True(Shown("MenuBackdrop"));
 
         Engine.Reset();
         Program.Start();

@@ -13,13 +13,13 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float deltaTime, unscaledDeltaTime, time, timeScale = 1f;
+        public static float deltaTime, unscaledDeltaTime, time, realtimeSinceStartup, timeScale = 1f;
         public static int frameCount;
-        internal static void Reset() { deltaTime = unscaledDeltaTime = time = 0f; timeScale = 1f; frameCount = 0; }
+        internal static void Reset() { deltaTime = unscaledDeltaTime = time = realtimeSinceStartup = 0f; timeScale = 1f; frameCount = 0; }
         internal static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt;
+            unscaledDeltaTime = dt; realtimeSinceStartup += dt;
             deltaTime = dt * timeScale; time += deltaTime;
         }
     }
@@ -143,6 +143,10 @@ namespace UnityEngine
     {
         sealed class FieldsOnly : DefaultContractResolver
         {
+            // The engine writes a DateTime by its fields too, and none of them is public, so its
+            // value is lost.
+            protected override JsonContract CreateContract(Type objectType) =>
+                objectType == typeof(DateTime) ? CreateObjectContract(objectType) : base.CreateContract(objectType);
             protected override List<MemberInfo> GetSerializableMembers(Type type) =>
                 type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized).Cast<MemberInfo>().ToList();

@@ -194,6 +194,16 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
+    /// <summary>Waits on unscaled time: the coroutine steps it each frame until the time is up.</summary>
+    public class WaitForSecondsRealtime : IEnumerator
+    {
+        readonly float until;
+        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
+        public object Current => null;
+        public bool MoveNext() => Time.realtimeSinceStartup < until;
+        public void Reset() { }
+    }
+
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine)
