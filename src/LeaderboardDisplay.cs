@@ -132,7 +132,7 @@ public class LeaderboardDisplay : MonoBehaviour
             float rows = contentParent.childCount;
             // Position 1 is the top: with 10 rows, index 0 gives 1 and index 9 gives 0; index 3
             // gives 1 - 3/9 ≈ 0.67.
-            float normalized = rows > 1f ? 1f - (index / (float)(rows - 1)) : 1f;
+            float normalized = rows > 1f ? 1f - (index / (rows - 1)) : 1f;
             scrollRect.verticalNormalizedPosition = Mathf.Clamp01(normalized);
             Debug.Log($"Scrolled to player row {index} / {rows}: {scrollRect.verticalNormalizedPosition}");
         }
