@@ -114,7 +114,7 @@ public class MainMenuManager : MonoBehaviour
         creditsTextObject.SetActive(true);
         // Panels other than credits are hidden only once the fade to black finishes, so the switch
         // happens out of sight.
-        UIFader.Instance.FadeToBlack(0.5f, () =>
+        UIFader.Instance.FadeToBlack(fadeDuration, () =>
         {
             settingsMenuPanel.SetActive(false);
             multiplayerPanel.SetActive(false);
@@ -353,7 +353,7 @@ public class MainMenuManager : MonoBehaviour
         if (creditsMenuPanel != null && creditsMenuPanel.activeSelf && Input.GetKeyDown(KeyCode.Escape))
         {
             creditsTextObject.SetActive(false);
-            UIFader.Instance.FadeFromBlack(0.5f, () =>
+            UIFader.Instance.FadeFromBlack(fadeDuration, () =>
             {
                 ShowMainMenu();
             });
