@@ -27,9 +27,9 @@ public class DeskLabelAssignerForCols : MonoBehaviour
             // assign sequential 1-based numbers
             foreach (var desk in desks)
             {
-                var ti = desk.Desk.GetComponentsInChildren<TMP_Text>(true);
+                var texts = desk.Desk.GetComponentsInChildren<TMP_Text>(true);
                 string label = $"{letter}{desk.Index + 1}";
-                foreach (TMP_Text t in ti)
+                foreach (TMP_Text t in texts)
                 {
                     // Every text under a desk gets the same label.
                     t.text = label;
