@@ -1,5 +1,5 @@
 /// <summary>
-/// UI State enum for game states - properly defined outside any namespace
+/// The states the game's UI can be in.
 /// </summary>
 public enum GameUIState
 {
